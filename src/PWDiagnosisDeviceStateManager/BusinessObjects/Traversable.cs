@@ -23,7 +23,7 @@ namespace PWDiagnosisDeviceStateManager.BusinessObjects
 				mChilds.Clear();
 				foreach( PWID.IPACTwareProjectNode node in childs )
 				{
-					mChilds.Add(new BusinessObjects.Node(node));
+					mChilds.Add(new BusinessObjects.PWNode(node));
 				}
 			}
 		}
@@ -100,7 +100,7 @@ namespace PWDiagnosisDeviceStateManager.BusinessObjects
 					// type is dropped.
 					if(cld is PWID.IPACTwareProjectNodeDiagnosis || cld.Typ == PWID.PACTwareEnumProjectNodeTyp.FDT )
 					{
-						mChilds.Add(new BusinessObjects.Node(cld));
+						mChilds.Add(new BusinessObjects.PWNode(cld));
 					}
 
 

@@ -1,4 +1,6 @@
 using C1.Win.C1FlexGrid;
+using PWCommon;
+using PWID;
 using PWID.Classes;
 using PWID.Enumerations;
 using PWID.EventArgs;

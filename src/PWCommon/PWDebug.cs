@@ -16,7 +16,7 @@ namespace PWCommon
     /// Static trace helper. The stack depth is shared across all threads and only drives
     /// indentation.
     /// </summary>
-    public class modDebug
+    public class PWDebug
     {
         [DllImport("user32.dll", EntryPoint = "FindWindow", CharSet = CharSet.Auto)]
 		internal static extern IntPtr FindWindow(int lpClassName, string lpWindowName);
@@ -30,7 +30,7 @@ namespace PWCommon
         private static PWID.IPACTwareLog m_PWBOLog = null;
 
 
-        public modDebug()
+        public PWDebug()
         {
 
         }
@@ -137,10 +137,18 @@ namespace PWCommon
 
         }
         /// <summary>
+        /// ShowData for callers that pass a sender and the host's message type, whose values
+        /// MESSAGE and Error match INFO and ERROR.
+        /// </summary>
+        public static void ShowData(object sender, int messageType, string datastr)
+        {
+            ShowData((PROT)messageType, datastr);
+        }
+        /// <summary>
         /// Behandlung einer Exception. Aufzeichnung in Debug-Fenster soweit initialisiert wurde.
         /// </summary>
         /// <param name="exp">Exception-Objekt zu überprüfendes Exception-Objekt</param>
-        public static void ShowExeption(Exception exp)
+        public static void ShowException(Exception exp)
         {
             try
             {

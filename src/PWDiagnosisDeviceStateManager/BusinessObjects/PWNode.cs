@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Drawing;
 using PWID;
 
@@ -8,13 +9,13 @@ namespace PWDiagnosisDeviceStateManager.BusinessObjects
 	/// <summary>
 	/// Knoten im Projektbaum, der einen PACTware-Projektknoten kapselt.
 	/// </summary>
-	public class Node :  Traversable, IPACTwareDescriptor, IPACTwareProjectNodeEvents
+	public class PWNode :  Traversable, IPACTwareDescriptor, IPACTwareProjectNodeEvents
 	{
 		/// <summary>
 		/// Raised on NodeState, Selected and OnlineState changes, with the changed node as the
 		/// argument.
 		/// </summary>
-		public delegate void NodeStateChangedHandler(Node n);
+		public delegate void NodeStateChangedHandler(PWNode n);
 
 		private IPACTwareProjectNode mProjectNode = null;
 		private ArrayList m_UsedProtocols = null;
@@ -28,7 +29,7 @@ namespace PWDiagnosisDeviceStateManager.BusinessObjects
 		/// Registers this node as an event sink on the project node, so a null node throws after
 		/// the base constructor has run.
 		/// </summary>
-		public Node(IPACTwareProjectNode node)
+		public PWNode(IPACTwareProjectNode node)
 			: base(node)
 		{
 			mProjectNode = node;
@@ -285,6 +286,21 @@ namespace PWDiagnosisDeviceStateManager.BusinessObjects
 			}
 			return retval;
 		}
+		/// <summary>
+		/// The child nodes, all of them PWNode instances as Traversable creates them.
+		/// </summary>
+		public List<PWNode> Children
+		{
+			get
+			{
+				List<PWNode> retval = new List<PWNode>();
+				foreach(Traversable child in this.Childs)
+				{
+					retval.Add((PWNode)child);
+				}
+				return retval;
+			}
+		}
 		public PACTwareEnumProjectNodeTyp Type
 		{
 			get
@@ -386,12 +402,12 @@ namespace PWDiagnosisDeviceStateManager.BusinessObjects
 			// on others as well.
 			if(descriptor == this.ProjectNode)
 			{
-				PWCommon.modDebug.TraceIn();
+				PWCommon.PWDebug.TraceIn();
 				if(this.NodeStateChanged != null)
 				{
 					NodeStateChanged(this);
 				}
-				PWCommon.modDebug.TraceOut();
+				PWCommon.PWDebug.TraceOut();
 			}
 		}
 		public void OnVisible(IPACTwareDescriptor descriptor, bool visible)
