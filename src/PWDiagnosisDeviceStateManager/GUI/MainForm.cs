@@ -804,7 +804,7 @@ public class MainForm : ctrlPWBaseAddinControl
                 PWNode lNode = this.m_Manager.GetNode(nodeIdToSelect);
                 if (lNode != null)
                 {
-                    lNode.Selected = false;
+                    lNode.Selected = true;
                 }
             }
         }
