@@ -184,11 +184,10 @@ namespace PWCommon
                 // throws.
                 if (!bRet)
                 {
-                    // Note the argument order: m_Name is passed as the text and the long message
-                    // as the caption.
-                    MessageBox.Show(m_Name,
-                       "!!!!! Unhandled PACTware Exception !!!!\r\n\r\nMETHOD: " +
+                    // The long message is the text and m_Name the caption.
+                    MessageBox.Show("!!!!! Unhandled PACTware Exception !!!!\r\n\r\nMETHOD: " +
                         method.ReflectedType.Name + "->" + method.Name + "\r\nERROR : " + exp.ToString(),
+                       m_Name,
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Exclamation);
                 }

@@ -100,11 +100,16 @@ namespace PWDiagnosisDeviceStateManager.Tests
             get { return Enumerable.Range(1, this.Protocols.Rows.Count - 1).Where(i => this.Protocols.GetCellCheck(i, 1) == CheckEnum.Checked).Select(i => (string)this.Protocols[i, 2]).ToArray(); }
         }
 
-        public void ClickCell(C1FlexGrid grid, int row, string column, MouseButtons button = MouseButtons.Left)
+        public static Point PointOf(C1FlexGrid grid, int row, string column)
         {
             int lCol = grid.Cols[column].Index;
-            Point lPoint = Enumerable.Range(0, grid.Height / 2).SelectMany(y => Enumerable.Range(0, grid.Width / 4).Select(x => new Point(x * 4, y * 2)))
+            return Enumerable.Range(0, grid.Height / 2).SelectMany(y => Enumerable.Range(0, grid.Width / 4).Select(x => new Point(x * 4, y * 2)))
                 .First(p => grid.HitTest(p).Row == row && grid.HitTest(p).Column == lCol);
+        }
+
+        public void ClickCell(C1FlexGrid grid, int row, string column, MouseButtons button = MouseButtons.Left)
+        {
+            Point lPoint = PointOf(grid, row, column);
             Raise(grid, "OnMouseDown", new MouseEventArgs(button, 1, lPoint.X, lPoint.Y, 0));
             Pump();
         }

@@ -1737,10 +1737,11 @@ public class MainForm : ctrlPWBaseAddinControl
             // Initial setting of style is necessary because actual online state may be the same as previous!
             this.UpdateDsmNodeRowStyle(lNode.ProjectNode);
 
-            // Only unsubscribes. The tag name and address handlers are not attached in the code
-            // shown here.
+            // Unsubscribes first, so a node inserted again is not subscribed twice.
             lNode.ProjectNode.TagnameEvent -= this.ProjectNode_TagnameEvent;
             lNode.ProjectNode.AddressEvent -= this.ProjectNode_AddressEvent;
+            lNode.ProjectNode.TagnameEvent += this.ProjectNode_TagnameEvent;
+            lNode.ProjectNode.AddressEvent += this.ProjectNode_AddressEvent;
 
             // The SortIndex taken at insertion is refreshed later by UpdateSortIndex and after
             // each sort.
