@@ -7,6 +7,13 @@ namespace PWDiagnosisDeviceStateManager.Tests
 {
     public class ReadStateTests
     {
+        private static void AssertNoUpdateRuns(Session session)
+        {
+            PWID.Interfaces.IPACTwareAsyncResult lResult = session.Host.Kernel.Diagnosis.BeginDiagnosisUpdate("", new IPACTwareProjectNode[0], false, 0);
+            Assert.NotNull(lResult);
+            Session.Pump(() => lResult.IsCompleted);
+        }
+
         [Fact]
         public void OnePassFillsTheSelectedRowsOnlyAndTheSummaryNamesTheWorstState()
         {
@@ -48,7 +55,7 @@ namespace PWDiagnosisDeviceStateManager.Tests
                 Session.Pump(() => lCyclic.Text == "Read device state(s) from device(s) cyclical");
                 Assert.True(lSession.Get<Button>("bReadDeviceState").Enabled);
                 Assert.StartsWith("Last cycle time: 0.", lSession.Get<ToolStripStatusLabel>("toolStripStatusLabelLastCycleTime").Text);
-                Assert.NotNull(lSession.Host.Kernel.Diagnosis.BeginDiagnosisUpdate("", new IPACTwareProjectNode[0], false, 0));
+                AssertNoUpdateRuns(lSession);
             }
         }
 
@@ -63,7 +70,7 @@ namespace PWDiagnosisDeviceStateManager.Tests
 
                     Assert.Equal("Error|No device selected. Please select at least one device!", lMessage);
                 }
-                Assert.NotNull(lSession.Host.Kernel.Diagnosis.BeginDiagnosisUpdate("", new IPACTwareProjectNode[0], false, 0));
+                AssertNoUpdateRuns(lSession);
             }
         }
     }
