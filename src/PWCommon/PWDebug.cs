@@ -88,6 +88,7 @@ namespace PWCommon
                 {
                 }
             }
+            m_Initialized = true;
         }
         /// <summary>
         /// Anzeige einer Debug-Information im Debug-Trace-Fenster (Nur im Debug-Modus)

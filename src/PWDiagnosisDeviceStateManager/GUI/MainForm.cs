@@ -2507,7 +2507,7 @@ public class MainForm : ctrlPWBaseAddinControl
                             if(!dnode.IsCurrentlyScanned)
                             {
                                 // Has to be always applied - independently from ScanHighLight !!!
-                                nodeToHighLightRow.Style = this.gridTree.Styles[CSTYLE_ONLINE];
+                                nodeToHighLightRow.Style = this.gridTree.Styles[CSTYLE_OFFLINE];
                             }
                             else
                             {
