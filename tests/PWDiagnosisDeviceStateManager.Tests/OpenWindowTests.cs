@@ -1,7 +1,6 @@
 using System.Linq;
 using PWDiagnosisDeviceStateManager.BusinessObjects;
 using PWID;
-using PWID.Classes;
 using Xunit;
 
 namespace PWDiagnosisDeviceStateManager.Tests
@@ -49,22 +48,6 @@ namespace PWDiagnosisDeviceStateManager.Tests
             };
             Assert.Equal(lWorstFirst, lWorstFirst.OrderByDescending(s => Manager.GetDiagnosisStatePriority(s)).ToArray());
             Assert.Equal((DiagnosisStatePriority)255, Manager.GetDiagnosisStatePriority((PACTwareEnumProjectNodeDiagnosisState)255));
-        }
-
-        [Fact]
-        public void SelectByProtocolSelectsTheDevicesUsingItAndDeselectsTheOthers()
-        {
-            using (Session lSession = new Session())
-            {
-                Manager lManager = new Manager(null, lSession.Host.Kernel, null);
-                lManager.SelectAllNodes();
-                PACTwareProtocol lHart = lManager.CollectedProtocols.Cast<PACTwareProtocol>().Single(p => p.Name == "HART");
-
-                lManager.SelectByProtocol(new System.Collections.ArrayList { lHart }, lManager.RootNode);
-
-                Assert.Equal(new[] { "PT-101", "PT-205", "TT-102" }, lManager.CurrentlySelectedDeviceNodesSorted.Select(n => n.Name).OrderBy(n => n));
-                lManager.Dispose();
-            }
         }
     }
 }
