@@ -985,9 +985,7 @@ public class MainForm : ctrlPWBaseAddinControl
             Row lRow = this.gridTree.Rows[i];
             if (lRow != null)
             {
-                PWNode node;
-                
-                node = (node = lRow.UserData as PWNode);
+                PWNode node = lRow.UserData as PWNode;
 
                 if (node != null && node.ProjectNode != null)
                 {
@@ -1106,9 +1104,7 @@ public class MainForm : ctrlPWBaseAddinControl
     {
         foreach(Row lRow in this.gridTree.Rows)
         {
-            PWNode lNode;
-
-            lNode = (lNode = lRow.UserData as PWNode);
+            PWNode lNode = lRow.UserData as PWNode;
             if(lNode != null)
             {
                 lNode.SortIndex = lRow.Index;
