@@ -190,7 +190,7 @@ public class MainForm : ctrlPWBaseAddinControl
             
             // Row 0 is the title bar. The online state column header shows an icon in place of a
             // caption.
-            this.gridTree.SetCellImage(0, this.gridTree.Cols[Columns.ONLINESTATE.ToString()].Index, mImageList.Images[mOnlineState]);
+            this.gridTree.SetCellImage(TITEL_BAR_ROW_INDEX, this.gridTree.Cols[Columns.ONLINESTATE.ToString()].Index, mImageList.Images[mOnlineState]);
         }
         catch(Exception)
         {
@@ -737,7 +737,7 @@ public class MainForm : ctrlPWBaseAddinControl
             // create Tree with TOPOLOGY-information
             this.gridTree.Rows.Count = 1;
             this.gridTree.SelectionMode = SelectionModeEnum.ListBox;
-            this.gridTree.Tree.Column = 2;
+            this.gridTree.Tree.Column = (int)Columns.NAME;
 
             // Detached while rows are filled, so setting the check cells does not push a protocol
             // selection to the Manager.
