@@ -2862,8 +2862,8 @@ public class MainForm : ctrlPWBaseAddinControl
                 this.mIsCyclicalScanActive = false;
                 this.mIsOneShotScanActive  = false;
 
-                this.SetOneShotButtonText(this.mIsCyclicalScanActive);
-                this.SetReadCyclicalButtonText(this.mIsOneShotScanActive);
+                this.SetOneShotButtonText(this.mIsOneShotScanActive);
+                this.SetReadCyclicalButtonText(this.mIsCyclicalScanActive);
 
                 this.EnableDisableControlsForCyclicScan(true);
                 this.EnableDisableControlsForOneShotScan(true);
