@@ -1520,7 +1520,7 @@ public class MainForm : ctrlPWBaseAddinControl
                 if(this.gridTree.GetCellCheck(row.Index,(int)Columns.SELECTED) == C1.Win.C1FlexGrid.CheckEnum.Checked)
                 {
                     foundSelected = true;
-                    if (foundSelected) break;
+                    break;
                 }
             }
         }
