@@ -340,16 +340,12 @@ namespace PWDiagnosisDeviceStateManager.BusinessObjects
 		}
 		public string GetPersistentData()
 		{
-			string retval = "";
 			// Passes this node as the owner of the persistent data.
-			retval = mProjectNode.GetPersistentData(this);
-			return retval;
+			return mProjectNode.GetPersistentData(this);
 		}
 		public bool SetPersistentData(string xmldata)
 		{
-			bool retval = false;
-			retval = mProjectNode.SetPersistentData(this, xmldata);
-			return retval;
+			return mProjectNode.SetPersistentData(this, xmldata);
 		}
 
 		#region IPACTwareDescriptor Members
