@@ -108,7 +108,7 @@ namespace PWDiagnosisDeviceStateManager.BusinessObjects
 			get
 			{
 				List<PWNode> lSelected = this.mNodes.FindAll(delegate(PWNode lNode) { return lNode.IsNodeDeviceDTM && lNode.Selected; });
-				lSelected.Sort(delegate(PWNode lLeft, PWNode lRight) { return lLeft.CompareTo((Traversable)lRight); });
+				lSelected.Sort(delegate(PWNode lLeft, PWNode lRight) { return lLeft.CompareTo(lRight); });
 				return lSelected;
 			}
 		}
