@@ -2193,7 +2193,7 @@ public class MainForm : ctrlPWBaseAddinControl
         nodeToHighLightRow.Node.EnsureVisible();
         nodeToHighLightRow.Style = this.gridTree.Styles[CSTYLE_SCAN_HIGHLIGHT];
         // if cell is selected, the selected (=lightblue) color overwrites cellstyle (=red) backcolor when snapshot mode is active
-        if ((object)this.mLastClickedNode == node)
+        if (this.mLastClickedNode == node)
         {
             nodeToHighLightRow.Selected = false;
         }
